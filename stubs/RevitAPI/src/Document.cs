@@ -495,7 +495,10 @@ namespace Autodesk.Revit.DB.Architecture
     }
 }
 
-namespace Autodesk.Revit.DB.Structure { }
+namespace Autodesk.Revit.DB.Structure
+{
+    public enum StructuralType { NonStructural }
+}
 
 namespace Autodesk.Revit.DB.Events
 {
