@@ -22,11 +22,6 @@ public class AnalysisTests
 
     static Dictionary<ElementId, HashSet<Reference>> Map(IEnumerable<ElementId> ids) => ids.ToDictionary(i => i, i => new HashSet<Reference>());
 
-    static List<DirectShape> Objects(Document doc, View view) => AnalyticalObject.Collect(doc)
-        .Where(s => AnalyticalObject.GetViewId(s) == view.Id && AnalyticalObject.GetParameter(s, StringConstants.SolarisObjectTypeParameterName) == "Mass").ToList();
-
-    static string Box(Element e) { var b = e.get_BoundingBox(null); return b.Min + " " + b.Max; }
-
     [Fact]
     public void AMassesModelCopiesTheShellIntoItsOwnView()
     {
@@ -43,15 +38,15 @@ public class AnalysisTests
         Assert.Equal(1500, read.GetParameters().RayTraceGridStep);
         Assert.Equal(parent.Id, read.GetParameters().ParentViewId);
 
-        var objects = Objects(doc, model.View);
-        Assert.Equal(shell.Select(i => Box(doc.GetElement(i))).OrderBy(b => b), objects.Select(Box).OrderBy(b => b));
+        var objects = Models.Objects(doc, model.View);
+        Assert.Equal(shell.Select(i => Models.Box(doc.GetElement(i))).OrderBy(b => b), objects.Select(Models.Box).OrderBy(b => b));
         Assert.All(objects, o => Assert.Equal(new[] { phases[1], phases[0] }, new[] { o.CreatedPhaseId, o.DemolishedPhaseId }));
         Assert.All(objects, o => Assert.True(o.IsHidden(parent)));
         Assert.Contains(model.GetErrors(), e => e.Contains(StringConstants.NoSolidGeometryError) && e.EndsWith(empty.IntegerValue.ToString()));
 
         read.GetParameters().ExternalShellObjectsMap = Map(shell.Take(1));
         Assert.True(read.CreateAnalyticalObjects());
-        Assert.Equal(Box(doc.GetElement(shell[0])), Box(Objects(doc, model.View).Single()));
+        Assert.Equal(Models.Box(doc.GetElement(shell[0])), Models.Box(Models.Objects(doc, model.View).Single()));
         Assert.Empty(read.GetErrors());
     }
 
@@ -65,8 +60,8 @@ public class AnalysisTests
         Assert.Equal(MassesAnalyticalModel.CreateViewName(doc.ActiveView, 2), second.View.Name);
 
         second.HideObjectsFromAnotherViews();
-        Assert.All(Objects(doc, first.View), o => Assert.True(o.IsHidden(second.View)));
-        Assert.All(Objects(doc, second.View), o => Assert.False(o.IsHidden(second.View)));
+        Assert.All(Models.Objects(doc, first.View), o => Assert.True(o.IsHidden(second.View)));
+        Assert.All(Models.Objects(doc, second.View), o => Assert.False(o.IsHidden(second.View)));
     }
 
     [Fact]
@@ -76,7 +71,7 @@ public class AnalysisTests
         var walls = Models.Ids(doc, BuiltInCategory.OST_Walls);
         var first = Create(doc, Map(walls.Take(2)));
         var second = Create(doc, Map(walls.Take(1)));
-        var kept = Objects(doc, second.View).Select(o => o.Id).ToList();
+        var kept = Models.Objects(doc, second.View).Select(o => o.Id).ToList();
 
         var transaction = new Transaction(doc, "clear");
         transaction.Start();
@@ -113,7 +108,7 @@ public class AnalysisTests
         transaction.Commit();
 
         Assert.Equal("Railing", AnalyticalObject.GetParameter(railing.DirectShape, StringConstants.SolarisObjectTypeParameterName));
-        Assert.Equal(Box(railingElement), Box(railing.DirectShape));
+        Assert.Equal(Models.Box(railingElement), Models.Box(railing.DirectShape));
         Assert.Equal(3, raised.DirectShape.get_BoundingBox(null).Min.Z);
         Assert.Equal("0,0,97,0", AnalyticalObject.GetParameter(properties.DirectShape, StringConstants.LAMatParameterName));
         Assert.Equal("0,0,97,0", AnalyticalObject.GetParameter(cropBox.DirectShape, StringConstants.LAMatParameterName));

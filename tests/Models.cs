@@ -1,4 +1,8 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using Alviria.Revit;
+using Alviria.Revit.Analysis;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Xunit;
@@ -32,6 +36,11 @@ OST_Walls 5000 200 0 5200 7800 3000
 
     public static Document Open(string text) => new UIApplication().OpenAndActivateDocument(Write(text)).Document;
 
-    public static ElementId[] Ids(Document doc, BuiltInCategory category) =>
-        System.Linq.Enumerable.ToArray(new FilteredElementCollector(doc).OfCategory(category).ToElementIds());
+    public static ElementId[] Ids(Document doc, BuiltInCategory category) => new FilteredElementCollector(doc).OfCategory(category).ToElementIds().ToArray();
+
+    /// <summary>The masses objects of an analytical view.</summary>
+    public static List<DirectShape> Objects(Document doc, View view) => AnalyticalObject.Collect(doc)
+        .Where(s => AnalyticalObject.GetViewId(s) == view.Id && AnalyticalObject.GetParameter(s, StringConstants.SolarisObjectTypeParameterName) == "Mass").ToList();
+
+    public static string Box(Element e) { var b = e.get_BoundingBox(null); return b.Min + " " + b.Max; }
 }

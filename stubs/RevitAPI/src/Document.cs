@@ -81,7 +81,7 @@ namespace Autodesk.Revit.DB
 
     public class Element
     {
-        private readonly Dictionary<string, Parameter> m_Parameters = new Dictionary<string, Parameter>();
+        internal readonly Dictionary<string, Parameter> Parameters = new Dictionary<string, Parameter>();
         private ElementId m_CreatedPhaseId = ElementId.InvalidElementId;
         private ElementId m_DemolishedPhaseId = ElementId.InvalidElementId;
         private string m_Name;
@@ -131,10 +131,10 @@ namespace Autodesk.Revit.DB
 
         public Parameter LookupParameter(string name)
         {
-            lock (m_Parameters)
+            lock (Parameters)
             {
-                if (!m_Parameters.TryGetValue(name, out var parameter))
-                    m_Parameters.Add(name, parameter = new Parameter(this, name));
+                if (!Parameters.TryGetValue(name, out var parameter))
+                    Parameters.Add(name, parameter = new Parameter(this, name));
                 return parameter;
             }
         }

@@ -83,6 +83,7 @@ namespace ObvaTix.Revit.Masses.Dialogs
 			this.tbxShellStep.Size = new System.Drawing.Size(375, 20);
 			this.tbxShellStep.TabIndex = 0;
 			this.tbxShellStep.Text = "1000.0";
+			this.tbxShellStep.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.TextBox_KeyPress);
 			// 
 			// cbxShellPrecision
 			// 
@@ -320,7 +321,8 @@ namespace ObvaTix.Revit.Masses.Dialogs
 			ModelCreationSettings.Instance.Step = result;
 
 			int precision = 5;
-			int.TryParse(tbxShellStep.Text, out precision);
+			// The three list entries stand for precision 1, 5 and 9, as the constructor maps them.
+			precision = new[] { 1, 5, 9 }[cbxShellPrecision.SelectedIndex];
 			ModelCreationSettings.Instance.Precision = precision;
 
 			foreach (KeyValuePair<ElementId, string> pair in this.phaseMap_)
