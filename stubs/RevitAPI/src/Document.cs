@@ -68,7 +68,6 @@ namespace Autodesk.Revit.DB
         private string m_Value;
         internal Parameter(Element element, string name) { m_Element = element; Definition = name; }
         public string Definition { get; }
-        public bool HasValue => m_Value != null;
         public string AsString() => m_Value;
 
         public bool Set(string value)
@@ -98,7 +97,6 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
         public Document Document { get; }
         public Category Category { get; }
-        public bool IsValidObject => Document.GetElement(Id) == this;
 
         public virtual string Name
         {
@@ -150,7 +148,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly Document m_Document;
         internal PhaseArray(Document document) { m_Document = document; }
-        public int Size => this.Count();
         public IEnumerator<Phase> GetEnumerator() => m_Document.Elements.OfType<Phase>().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -267,7 +264,6 @@ namespace Autodesk.Revit.DB
             if (m_Status != TransactionStatus.Started)
                 throw new Exceptions.InvalidOperationException("The transaction has not been started.");
             m_Document.OpenTransaction = null;
-            m_Document.CommittedTransactions.Add(Name);
             return m_Status = TransactionStatus.Committed;
         }
     }
@@ -314,7 +310,6 @@ namespace Autodesk.Revit.DB
         private int m_NextId = 100;
         private View m_ActiveView;
         internal Transaction OpenTransaction;
-        internal readonly List<string> CommittedTransactions = new List<string>();
 
         internal Document(string pathName) { PathName = pathName; }
 

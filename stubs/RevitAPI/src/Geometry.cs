@@ -120,7 +120,6 @@ namespace Autodesk.Revit.DB
 
         public override XYZ GetEndPoint(int index) => index == 0 ? m_Start : m_End;
         public override Curve CreateTransformed(Transform transform) => new Line(transform.OfPoint(m_Start), transform.OfPoint(m_End));
-        public XYZ Direction => (m_End - m_Start).Normalize();
     }
 
     public class CurveLoop : IEnumerable<Curve>
@@ -285,8 +284,7 @@ namespace Autodesk.Revit.DB
     public class ReferenceWithContext
     {
         private readonly Reference m_Reference;
-        internal ReferenceWithContext(Reference reference, double proximity) { m_Reference = reference; Proximity = proximity; }
-        public double Proximity { get; }
+        internal ReferenceWithContext(Reference reference) { m_Reference = reference; }
         public Reference GetReference() => m_Reference;
     }
 
@@ -321,7 +319,7 @@ namespace Autodesk.Revit.DB
                     }
                 }
             }
-            return nearest == null ? null : new ReferenceWithContext(nearest, nearestT * direction.GetLength());
+            return nearest == null ? null : new ReferenceWithContext(nearest);
         }
     }
 }

@@ -184,7 +184,6 @@ namespace Autodesk.Revit.UI
         internal PushButtonData Data { get; }
         public string Name => Data.Name;
         public string ItemText => Data.Text;
-        public string ToolTip => Data.ToolTip;
     }
 
     public class RibbonPanel

@@ -31,7 +31,7 @@ namespace RevitHost
         public Document Document => UIApplication.ActiveUIDocument?.Document;
 
         /// <summary>How long the event loop waits for another raised event before it returns.</summary>
-        public static double IdleSeconds = 3;
+        public const double IdleSeconds = 3;
 
         /// <summary>Loads the add-in its manifest names and starts it, as Revit does at its start.</summary>
         public Result Start(string manifestPath, string versionNumber = "2024")
