@@ -65,22 +65,21 @@ namespace Autodesk.Revit.DB
     public class Parameter
     {
         private readonly Element m_Element;
-        private string m_Value;
         internal Parameter(Element element, string name) { m_Element = element; Definition = name; }
         public string Definition { get; }
-        public string AsString() => m_Value;
+        public string AsString() => m_Element.ParameterValues.TryGetValue(Definition, out var value) ? value : null;
 
         public bool Set(string value)
         {
             m_Element.Document.CheckModifiable();
-            m_Value = value;
+            m_Element.ParameterValues[Definition] = value;
             return true;
         }
     }
 
     public class Element
     {
-        internal readonly Dictionary<string, Parameter> Parameters = new Dictionary<string, Parameter>();
+        internal readonly Dictionary<string, string> ParameterValues = new Dictionary<string, string>();
         private ElementId m_CreatedPhaseId = ElementId.InvalidElementId;
         private ElementId m_DemolishedPhaseId = ElementId.InvalidElementId;
         private string m_Name;
@@ -127,15 +126,7 @@ namespace Autodesk.Revit.DB
 
         public bool IsHidden(View view) => view.HiddenIds.Contains(Id);
 
-        public Parameter LookupParameter(string name)
-        {
-            lock (Parameters)
-            {
-                if (!Parameters.TryGetValue(name, out var parameter))
-                    Parameters.Add(name, parameter = new Parameter(this, name));
-                return parameter;
-            }
-        }
+        public Parameter LookupParameter(string name) => new Parameter(this, name);
     }
 
     public class Phase : Element

@@ -107,7 +107,7 @@ namespace RevitHost
             foreach (var view in new FilteredElementCollector(Document).OfClass(typeof(View)).Cast<View>())
                 Console.WriteLine("View {0}{1}", view.Name, view == Document.ActiveView ? " (active)" : "");
             foreach (var shape in new FilteredElementCollector(Document).OfClass(typeof(DirectShape)))
-                Console.WriteLine("DirectShape {0}: {1}", shape.Id, string.Join(", ", shape.Parameters.Values.Select(p => p.Definition + "=" + p.AsString())));
+                Console.WriteLine("DirectShape {0}: {1}", shape.Id, string.Join(", ", shape.ParameterValues.Select(p => p.Key + "=" + p.Value)));
         }
 
         public Result Stop() => m_AddIn.OnShutdown(m_Application);
