@@ -222,6 +222,7 @@ namespace RevitHost
             }
             host.Print();
             Console.WriteLine("OnShutdown: {0}", host.Stop());
+            Environment.Exit(0); // ends the process and every add-in thread left running, as Revit does when it closes
             return 0;
         }
     }
