@@ -12,6 +12,7 @@ using ObvaTix.Revit;
 using ObvaTix.Revit.Debug;
 using ObvaTix.Revit.Masses;
 using ObvaTix.Revit.Masses.Commands;
+using ObvaTix.Revit.Masses.Dialogs;
 using RevitHost;
 using Xunit;
 using View = Autodesk.Revit.DB.View;
@@ -102,6 +103,17 @@ public class AddinTests : IDisposable
         Assert.Equal(1500.0, ModelCreationSettings.Instance.Step);
         Assert.Equal(9, ModelCreationSettings.Instance.Precision);
         Assert.Equal(9, model.GetParameters().RayTracePrecision);
+
+        // An emptied step keeps the stored one, and "None" clears the stored phases.
+        Host.Press(StringConstants.MODEL_CREATION_DIALOG_BTN_START_TEXT, form =>
+        {
+            Type(form, "tbxShellStep", "");
+            foreach (var name in new[] { "cbxCreationPhase", "cbxDemolitionPhase" })
+                ((ComboBox)form.Controls.Find(name, true).Single()).SelectedIndex = 0;
+        });
+        Assert.Equal(DialogResult.OK, new MassesModelCreationDialog(host.Document).ShowDialog());
+        Assert.Equal(1500.0, ModelCreationSettings.Instance.Step);
+        Assert.Equal(new[] { -1, -1 }, new[] { ModelCreationSettings.Instance.CreationPhaseId, ModelCreationSettings.Instance.DemolitionPhaseId });
     }
 
     [Fact]

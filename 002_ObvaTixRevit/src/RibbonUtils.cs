@@ -11,11 +11,14 @@ namespace ObvaTix.Revit
 		public static BitmapImage GetIcon(string iconPath)
 		{
             BitmapImage bmp = new BitmapImage();
-            bmp.BeginInit();
-            // The file stream is never closed here, and the icon file stays open for as long as
-            // the image holds it.
-            bmp.StreamSource = File.OpenRead(iconPath);
-            bmp.EndInit();
+            // The image is read whole at EndInit, so the file is closed once it returns.
+            using (FileStream stream = File.OpenRead(iconPath))
+            {
+                bmp.BeginInit();
+                bmp.CacheOption = BitmapCacheOption.OnLoad;
+                bmp.StreamSource = stream;
+                bmp.EndInit();
+            }
             return bmp;
         }
 
@@ -77,10 +80,8 @@ namespace ObvaTix.Revit
         }
         public static RibbonPanel BuildRibbonPanel(UIControlledApplication application, string ribbonTabName, string ribbonGroupName)
         {
-            // If the tab already exists this returns null and no panel is built, so callers must
-            // check for null.
-            if (!TryCreateRibbonTab(application, ribbonTabName))
-                return null;
+            // A tab that already exists is reused, as is a panel of the same name on it.
+            TryCreateRibbonTab(application, ribbonTabName);
             return TryCreateRibbonPanel(application, ribbonTabName, ribbonGroupName);
         }
     };

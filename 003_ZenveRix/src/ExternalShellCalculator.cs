@@ -850,11 +850,11 @@ namespace ZenveRix {
             }
             m_RayBundles = new List<List<Tuple<XYZ, XYZ>>>();
 
-            // The number of bundles is found by integer division, so a remainder smaller than one
-            // bundle is not put into any bundle.
-            for (ulong i = 0; i < (ulong)(m_Rays.Count / m_RayBundleSize); ++i)
+            // The number of bundles is rounded up, so a remainder smaller than one bundle makes a
+            // last, shorter bundle.
+            for (ulong i = 0; i < (ulong)((m_Rays.Count + m_RayBundleSize - 1) / m_RayBundleSize); ++i)
             {
-                var bundle = m_Rays.GetRange((int)(m_RayBundleSize * (int)i), m_RayBundleSize);
+                var bundle = m_Rays.GetRange((int)(m_RayBundleSize * (int)i), Math.Min(m_RayBundleSize, m_Rays.Count - m_RayBundleSize * (int)i));
                 m_RayBundles.Add(bundle);
             }
             var bundleEnumerator = m_RayBundles.GetEnumerator();

@@ -126,7 +126,10 @@ namespace ObvaTix.Revit.Masses {
 				return;
 			}
 
-			if (massesBuilder.GetExternalShellAnalyzer() == null) {
+			// The analyzer is kept here, because a request on the API thread may replace or dispose
+			// the shared builder while this thread polls.
+			ZenveRix.ExternalShellCalculator analyzer = massesBuilder.GetExternalShellAnalyzer();
+			if (analyzer == null) {
 				return;
 			}
 
@@ -141,9 +144,9 @@ namespace ObvaTix.Revit.Masses {
 			int value;
 			while (true) {
 				MassesApp.MakeRequest(ExternalRequestId.PROCEED_SHELL_CALCULATION);
-				dialogForm.SetProgressValueAsync(massesModelBuilder_.GetExternalShellAnalyzer().GetProgress());
+				dialogForm.SetProgressValueAsync(analyzer.GetProgress());
 
-				value = massesModelBuilder_.GetExternalShellAnalyzer().GetTimeLeft();
+				value = analyzer.GetTimeLeft();
 				if (value < 0) {
 					// Negative estimates are clamped to 0 before they reach the dialog.
 					value = 0;
@@ -151,7 +154,7 @@ namespace ObvaTix.Revit.Masses {
 				dialogForm.SetTimeLeftAsync(value);
 
 				if (dialogForm.DialogResult == DialogResult.Cancel) {
-					massesModelBuilder_.GetExternalShellAnalyzer().Break();
+					analyzer.Break();
 					break;
 				}
 				if (rayTraceIsDone_) {
@@ -161,7 +164,7 @@ namespace ObvaTix.Revit.Masses {
 
 			// On cancel no BUILD is requested, so the run ends without building a model.
 			if (dialogForm.DialogResult == DialogResult.Cancel) {
-				massesModelBuilder_.GetExternalShellAnalyzer().Break();
+				analyzer.Break();
 				return;
 			}
 			dialogForm.CloseAsync();

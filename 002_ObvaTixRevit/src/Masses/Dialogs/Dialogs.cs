@@ -316,15 +316,18 @@ namespace ObvaTix.Revit.Masses.Dialogs
 		{
 			double result = 1.0;
 			// Parsed with en-US culture so a dot is always the decimal separator, whatever the
-			// Windows locale.
-			double.TryParse(tbxShellStep.Text, NumberStyles.Float, CultureInfo.CreateSpecificCulture("en-US"), out result);
-			ModelCreationSettings.Instance.Step = result;
+			// Windows locale. Text that does not parse leaves the stored step as it was.
+			if (double.TryParse(tbxShellStep.Text, NumberStyles.Float, CultureInfo.CreateSpecificCulture("en-US"), out result))
+				ModelCreationSettings.Instance.Step = result;
 
 			int precision = 5;
 			// The three list entries stand for precision 1, 5 and 9, as the constructor maps them.
 			precision = new[] { 1, 5, 9 }[cbxShellPrecision.SelectedIndex];
 			ModelCreationSettings.Instance.Precision = precision;
 
+			// "None" matches no phase, so both start cleared.
+			ModelCreationSettings.Instance.CreationPhaseId = ElementId.InvalidElementId.IntegerValue;
+			ModelCreationSettings.Instance.DemolitionPhaseId = ElementId.InvalidElementId.IntegerValue;
 			foreach (KeyValuePair<ElementId, string> pair in this.phaseMap_)
 			{
 				// Settings are matched by display name, so phases with the same name resolve to
@@ -550,13 +553,14 @@ namespace ObvaTix.Revit.Masses.Dialogs
 
         /// <summary>
         /// The dialog runs modally on a thread-pool thread, so the calling thread stays free to do
-        /// the work and send updates. The one-second sleep gives the window time to be created
-        /// before callers start using Invoke.
+        /// the work and send updates. It waits until the window is created, or the dialog has
+        /// ended, before callers start using Invoke.
         /// </summary>
         public Task ShowDialogAsync()
         {
             Task result = Task.Factory.StartNew(new Action(ShowDialog2));
-            Thread.Sleep(1000);
+            while (!IsHandleCreated && !result.IsCompleted)
+                Thread.Sleep(10);
             GC.KeepAlive(this);
             return result;
         }
