@@ -52,9 +52,8 @@ namespace BIM.Revit.Masses {
 			Configuration.Init(Path.Combine(_assemblyDirectory, "cfg.json"));
 			// The tab may already exist; the panel call below returns null on failure, and that
 			// fails startup.
-			RibbonUtils.TryCreateRibbonTab(application, StringConstants.RIBBON_TAB_TITLE);
 			string v = " 1.00.40902";
-			RibbonPanel panel = RibbonUtils.TryCreateRibbonPanel(application, StringConstants.RIBBON_TAB_TITLE, StringConstants.RIBBON_GROUP_TITLE + v);
+			RibbonPanel panel = RibbonUtils.BuildRibbonPanel(application, StringConstants.RIBBON_TAB_TITLE, StringConstants.RIBBON_GROUP_TITLE + v);
 
 			ribbonPanel_ = panel;
 			if (panel == null) {
