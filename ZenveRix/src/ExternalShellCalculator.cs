@@ -84,7 +84,7 @@ namespace ZenveRix {
         private Dictionary<ElementId, HashSet<Reference>> m_ExternalShellObjects;
         private List<Tuple<XYZ, XYZ>> m_Rays;
         private List<List<Tuple<XYZ, XYZ>>> m_RayBundles;
-        private System.Collections.Generic.HashSet<BuiltInCategory> m_ExcludedCategories;
+        private HashSet<BuiltInCategory> m_ExcludedCategories;
 
         /// <summary>
         /// Hides the mass instances in the view so they do not block rays meant for the building.
@@ -112,7 +112,6 @@ namespace ZenveRix {
                     transaction.Start();
                     m_View.HideElements(elements);
                     transaction.Commit();
-                    GC.KeepAlive(this);
                     return elements;
                 }
             }
@@ -131,7 +130,6 @@ namespace ZenveRix {
                 m_View.UnhideElements(shadingObjects);
                 transaction.Commit();
             }
-            GC.KeepAlive(this);
         }
 
         public ExternalShellCalculator(Document document)
@@ -153,8 +151,7 @@ namespace ZenveRix {
             m_ExternalShellObjects = null;
             m_Rays = null;
             m_RayBundles = null;
-            m_ExcludedCategories = null;
-            m_ExcludedCategories = new System.Collections.Generic.HashSet<BuiltInCategory>();
+            m_ExcludedCategories = new HashSet<BuiltInCategory>();
         }
 
         /// <summary>
@@ -164,16 +161,14 @@ namespace ZenveRix {
         /// </summary>
         private Tuple<XYZ, XYZ> GetRealBoundingBox()
         {
-            XYZ maxPoint = null;
-
             // These start values are the int range limits, so the first element box read always
             // replaces them.
-            double minX = +2147483647.0;
-            double minY = +2147483647.0;
-            double minZ = +2147483647.0;
-            double maxX = -2147483648.0;
-            double maxY = -2147483648.0;
-            double maxZ = -2147483648.0;
+            double minX = int.MaxValue;
+            double minY = int.MaxValue;
+            double minZ = int.MaxValue;
+            double maxX = int.MinValue;
+            double maxY = int.MinValue;
+            double maxZ = int.MinValue;
 
             var collector = new FilteredElementCollector(m_Document, m_View.Id);
             var sceneElements = collector.WhereElementIsNotElementType().ToElements();
@@ -243,15 +238,10 @@ namespace ZenveRix {
             }
             if (bFoundSomething == false)
             {
-                GC.KeepAlive(this);
                 return null;
             }
 
-            maxPoint = new XYZ(maxX, maxY, maxZ);
-
-            var ret = Tuple.Create(new XYZ(minX, minY, minZ), maxPoint);
-            GC.KeepAlive(this);
-            return ret;
+            return Tuple.Create(new XYZ(minX, minY, minZ), new XYZ(maxX, maxY, maxZ));
         }
 
         /// <summary>
@@ -270,34 +260,33 @@ namespace ZenveRix {
                     // The fan angle grows with Step and shrinks with the box length along that
                     // axis. For example, Step 10 and length 1200 give 10*15/1200*120 = 15, which
                     // is passed to Calc.RotateAroundX.
-                    var desvioGI = (m_Step * 15 / lengthX) * 120.0;
-                    rayDirections.Add(Calc.RotateAroundX(negatedNormal, desvioGI));
-                    rayDirections.Add(Calc.RotateAroundX(negatedNormal, desvioGI * -1.0));
+                    var angleX = (m_Step * 15 / lengthX) * 120.0;
+                    rayDirections.Add(Calc.RotateAroundX(negatedNormal, angleX));
+                    rayDirections.Add(Calc.RotateAroundX(negatedNormal, angleX * -1.0));
                     if (m_RayCount == 9) {
-                        rayDirections.Add(Calc.RotateAroundX(negatedNormal, desvioGI * 2.0));
-                        rayDirections.Add(Calc.RotateAroundX(negatedNormal, desvioGI * -2.0));
+                        rayDirections.Add(Calc.RotateAroundX(negatedNormal, angleX * 2.0));
+                        rayDirections.Add(Calc.RotateAroundX(negatedNormal, angleX * -2.0));
                     }
                 }
                 if (!negatedNormal.IsAlmostEqualTo(XYZ.BasisY) && !negatedNormal.IsAlmostEqualTo(XYZ.BasisY.Negate())) {
-                    var desvioH = (m_Step * 15 / lengthY) * 120.0;
-                    rayDirections.Add(Calc.RotateAroundY(negatedNormal, desvioH));
-                    rayDirections.Add(Calc.RotateAroundY(negatedNormal, desvioH * -1.0));
+                    var angleY = (m_Step * 15 / lengthY) * 120.0;
+                    rayDirections.Add(Calc.RotateAroundY(negatedNormal, angleY));
+                    rayDirections.Add(Calc.RotateAroundY(negatedNormal, angleY * -1.0));
                     if (m_RayCount == 9) {
-                        rayDirections.Add(Calc.RotateAroundY(negatedNormal, desvioH * 2.0));
-                        rayDirections.Add(Calc.RotateAroundY(negatedNormal, desvioH * -2.0));
+                        rayDirections.Add(Calc.RotateAroundY(negatedNormal, angleY * 2.0));
+                        rayDirections.Add(Calc.RotateAroundY(negatedNormal, angleY * -2.0));
                     }
                 }
                 if (!negatedNormal.IsAlmostEqualTo(XYZ.BasisZ) && !negatedNormal.IsAlmostEqualTo(XYZ.BasisZ.Negate())) {
-                    var desvioV = (m_Step * 15 / lengthZ) * 120.0;
-                    rayDirections.Add(Calc.RotateAroundZ(negatedNormal, desvioV));
-                    rayDirections.Add(Calc.RotateAroundZ(negatedNormal, desvioV * -1.0));
+                    var angleZ = (m_Step * 15 / lengthZ) * 120.0;
+                    rayDirections.Add(Calc.RotateAroundZ(negatedNormal, angleZ));
+                    rayDirections.Add(Calc.RotateAroundZ(negatedNormal, angleZ * -1.0));
                     if (m_RayCount == 9) {
-                        rayDirections.Add(Calc.RotateAroundZ(negatedNormal, desvioV * 2.0));
-                        rayDirections.Add(Calc.RotateAroundZ(negatedNormal, desvioV * -2.0));
+                        rayDirections.Add(Calc.RotateAroundZ(negatedNormal, angleZ * 2.0));
+                        rayDirections.Add(Calc.RotateAroundZ(negatedNormal, angleZ * -2.0));
                     }
                 }
             }
-            GC.KeepAlive(this);
             return rayDirections;
         }
 
@@ -317,9 +306,9 @@ namespace ZenveRix {
             int iMax = (int)(UnitUtils.ConvertFromInternalUnits(bb.Max.U - bb.Min.U, m_Units) / m_Step);
             int jMax = (int)(UnitUtils.ConvertFromInternalUnits(bb.Max.V - bb.Min.V, m_Units) / m_Step);
 
-            for (ulong i = 0; i < (ulong)iMax; ++i)
+            for (int i = 0; i < iMax; ++i)
             {
-                for (ulong j = 0; j < (ulong)jMax; ++j)
+                for (int j = 0; j < jMax; ++j)
                 {
                     double v = ((bb.Max.V - bb.Min.V) / jMax) * j;
                     double u = ((bb.Max.U - bb.Min.U) / iMax) * i;
@@ -328,7 +317,6 @@ namespace ZenveRix {
                     result.Add(point);
                 }
             }
-            GC.KeepAlive(this);
             return result;
         }
 
@@ -361,7 +349,6 @@ namespace ZenveRix {
                 }
                 result.Add(Line.CreateBound(p1, p2));
             }
-            GC.KeepAlive(this);
             return result;
         }
 
@@ -389,15 +376,11 @@ namespace ZenveRix {
 
                 var boxHeight = Math.Abs(max.Z - min.Z);
                 var directionOfExtrusion = XYZ.BasisZ;
-                var solid = GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop>(bottomCurveLoop), directionOfExtrusion, boxHeight);
-
-                GC.KeepAlive(this);
-                return solid;
+                return GeometryCreationUtilities.CreateExtrusionGeometry(new List<CurveLoop>(bottomCurveLoop), directionOfExtrusion, boxHeight);
             }
             catch (ArgumentsInconsistentException)
             {
             }
-            GC.KeepAlive(this);
             return null;
         }
 
@@ -414,7 +397,6 @@ namespace ZenveRix {
             }
             catch (Exception) {
             }
-            GC.KeepAlive(this);
         }
 
         public int GetSceneFacesCount()
@@ -457,7 +439,6 @@ namespace ZenveRix {
                 }
 
             }
-            GC.KeepAlive(this);
             return faces;
         }
 
@@ -470,7 +451,6 @@ namespace ZenveRix {
             // This compares the exact type, so only View3D itself passes, not a subclass.
             if (view.GetType() != typeof(View3D))
             {
-                GC.KeepAlive(this);
                 return false;
             }
 
@@ -495,9 +475,8 @@ namespace ZenveRix {
 
             // The intersector is limited to the elements visible in this view. Because the masses
             // were hidden first, they are not among the targets.
-            var referenceIntersector = new ReferenceIntersector(sceneElements, FindReferenceTarget.All, m_View);
-            m_ReferenceIntersector = referenceIntersector;
-            if (referenceIntersector == null)
+            m_ReferenceIntersector = new ReferenceIntersector(sceneElements, FindReferenceTarget.All, m_View);
+            if (m_ReferenceIntersector == null)
             {
                 UnhideShadingObjects(shadingObjects);
                 return false;
@@ -505,11 +484,9 @@ namespace ZenveRix {
 
 			m_Rays = new List<Tuple<XYZ, XYZ>>();
 
-			var rayBundles = new List<List<Tuple<XYZ, XYZ>>>();
-            m_RayBundles = rayBundles;
+			m_RayBundles = new List<List<Tuple<XYZ, XYZ>>>();
 
-			var bundleEnumerator = rayBundles.GetEnumerator();
-            m_BundleEnumerator = bundleEnumerator;
+			m_BundleEnumerator = m_RayBundles.GetEnumerator();
 
             {
                 var boundingBox = GetRealBoundingBox();
@@ -576,7 +553,6 @@ namespace ZenveRix {
 		public bool Prepare2(View view) {
             if (view.GetType() != typeof(View3D))
             {
-                GC.KeepAlive(this);
                 return false;
             }
 
@@ -599,9 +575,8 @@ namespace ZenveRix {
 			var newCollector = new FilteredElementCollector(m_Document, m_View.Id);
             m_SceneFacesCount = GetSceneFacesCount(newCollector.WhereElementIsNotElementType().ToElements());
             newCollector.Dispose();
-            var referenceIntersector = new ReferenceIntersector(sceneElements, FindReferenceTarget.All, m_View);
-            m_ReferenceIntersector = referenceIntersector;
-            if (referenceIntersector == null)
+            m_ReferenceIntersector = new ReferenceIntersector(sceneElements, FindReferenceTarget.All, m_View);
+            if (m_ReferenceIntersector == null)
             {
                 UnhideShadingObjects(shadingObjects);
                 return false;
@@ -618,14 +593,11 @@ namespace ZenveRix {
                 var deltaZ = Math.Abs(boundingBox.Item2.Z - boundingBox.Item1.Z) * 0.1;
                 var deltaY = Math.Abs(boundingBox.Item2.Y - boundingBox.Item1.Y) * 0.1;
                 var deltaX = Math.Abs(boundingBox.Item2.X - boundingBox.Item1.X) * 0.1;
-                var wbbMax = new XYZ(boundingBox.Item2.X + deltaX, boundingBox.Item2.Y + deltaY, boundingBox.Item2.Z +  deltaZ);
-                m_BoundingBoxMax = wbbMax;
+                m_BoundingBoxMax = new XYZ(boundingBox.Item2.X + deltaX, boundingBox.Item2.Y + deltaY, boundingBox.Item2.Z +  deltaZ);
 
-                var solid = CreateSolidFromBoundingBox(m_BoundingBoxMin, wbbMax);
-                m_BoundingBoxSolid = solid;
-                if (solid == null) {
+                m_BoundingBoxSolid = CreateSolidFromBoundingBox(m_BoundingBoxMin, m_BoundingBoxMax);
+                if (m_BoundingBoxSolid == null) {
                     UnhideShadingObjects(shadingObjects);
-                    GC.KeepAlive(this);
                     return false;
                 }
             }
@@ -647,9 +619,8 @@ namespace ZenveRix {
             }
             if (m_BoundingBoxSolid != null && m_BoundingBoxMin != null)
             {
-                var boundingBoxMax = m_BoundingBoxMax;
-                if (boundingBoxMax != null) {
-                    var distLength = Math.Abs(boundingBoxMax.X - m_BoundingBoxMin.X);
+                if (m_BoundingBoxMax != null) {
+                    var distLength = Math.Abs(m_BoundingBoxMax.X - m_BoundingBoxMin.X);
                     var distwidth = Math.Abs(m_BoundingBoxMax.Y - m_BoundingBoxMin.Y);
                     var distHeight = Math.Abs(m_BoundingBoxMax.Z - m_BoundingBoxMin.Z);
 
@@ -659,7 +630,6 @@ namespace ZenveRix {
                     m_SceneRaysCount = 0;
                     foreach (var item in m_BoundingBoxSolid.Faces) {
                         if (m_Break) {
-                            GC.KeepAlive(this);
                             return false;
                         }
 
@@ -677,7 +647,7 @@ namespace ZenveRix {
                     }
 
                     var stopWatch = Stopwatch.StartNew();
-					var stopWatch2 = Stopwatch.StartNew();
+					var elapsedWatch = Stopwatch.StartNew();
 
                     foreach (var geometryObject in m_BoundingBoxSolid.Faces)
                     {
@@ -685,7 +655,6 @@ namespace ZenveRix {
                         // within one ray.
                         if (m_Break)
                         {
-                            GC.KeepAlive(this);
                             return false;
                         }
 
@@ -703,18 +672,16 @@ namespace ZenveRix {
                         int iMax = (int)(UnitUtils.ConvertFromInternalUnits(bb.Max.U - bb.Min.U, m_Units) / m_Step);
                         int jMax = (int)(UnitUtils.ConvertFromInternalUnits(bb.Max.V - bb.Min.V, m_Units) / m_Step);
 
-                        for (ulong i = 0; i < (ulong)iMax; ++i)
+                        for (int i = 0; i < iMax; ++i)
                         {
                             if (m_Break)
                             {
-                                GC.KeepAlive(this);
                                 return false;
                             }
-                            for (ulong j = 0; j < (ulong)jMax; ++j)
+                            for (int j = 0; j < jMax; ++j)
                             {
                                 if (m_Break)
                                 {
-                                    GC.KeepAlive(this);
                                     return false;
                                 }
                                 var v = ((bb.Max.V - bb.Min.V) / jMax) * j;
@@ -725,7 +692,6 @@ namespace ZenveRix {
                                 {
                                     if (m_Break)
                                     {
-                                        GC.KeepAlive(this);
                                         return false;
                                     }
 
@@ -764,22 +730,20 @@ namespace ZenveRix {
                                         if (m_ExpectedTime == 0 && m_Progress >= 100)
                                         {
                                             stopWatch.Stop();
-                                            var up = (double)stopWatch.ElapsedMilliseconds;
-                                            m_ExpectedTime = (int)(((double)m_SceneRaysCount / (double)m_Progress) * up);
+                                            m_ExpectedTime = (int)((double)m_SceneRaysCount / m_Progress * stopWatch.ElapsedMilliseconds);
                                         }
 
                                         if (m_ExpectedTime > 0)
-                                            m_TimeLeft = m_ExpectedTime - (int)stopWatch2.ElapsedMilliseconds;
+                                            m_TimeLeft = m_ExpectedTime - (int)elapsedWatch.ElapsedMilliseconds;
                                     }
                                 }
                             }
                         }
                     }
-                    stopWatch2.Stop();
+                    elapsedWatch.Stop();
                 }
             }
 
-            GC.KeepAlive(this);
             return true;
         }
 
@@ -813,18 +777,15 @@ namespace ZenveRix {
         {
             if (m_Rays == null)
             {
-                GC.KeepAlive(this);
                 return;
             }
             if (m_Rays.Count == 0)
             {
-                GC.KeepAlive(this);
                 return;
             }
 
             if (partsCount <= 0)
             {
-                GC.KeepAlive(this);
                 return;
             }
 
@@ -852,14 +813,12 @@ namespace ZenveRix {
 
             // The number of bundles is rounded up, so a remainder smaller than one bundle makes a
             // last, shorter bundle.
-            for (ulong i = 0; i < (ulong)((m_Rays.Count + m_RayBundleSize - 1) / m_RayBundleSize); ++i)
+            for (int i = 0; i < (m_Rays.Count + m_RayBundleSize - 1) / m_RayBundleSize; ++i)
             {
-                var bundle = m_Rays.GetRange((int)(m_RayBundleSize * (int)i), Math.Min(m_RayBundleSize, m_Rays.Count - m_RayBundleSize * (int)i));
+                var bundle = m_Rays.GetRange(m_RayBundleSize * i, Math.Min(m_RayBundleSize, m_Rays.Count - m_RayBundleSize * i));
                 m_RayBundles.Add(bundle);
             }
-            var bundleEnumerator = m_RayBundles.GetEnumerator();
-            m_BundleEnumerator = bundleEnumerator;
-            GC.KeepAlive(this);
+            m_BundleEnumerator = m_RayBundles.GetEnumerator();
         }
 
         /// <summary>
@@ -896,7 +855,6 @@ namespace ZenveRix {
                         m_ExternalShellObjects[hitReference.ElementId].Add(hitReference);
                     }
                 }
-                GC.KeepAlive(this);
                 return true;
             }
             return false;
@@ -908,17 +866,9 @@ namespace ZenveRix {
         public int GetOneRayLaunchTime()
         {
             var stopWatch = Stopwatch.StartNew();
-            var referenceIntersector = m_ReferenceIntersector;
-
-
-            var new1 = new XYZ(1, 1, 1);
-            var zero1 = new XYZ(0, 0, 0);
-
-            referenceIntersector.FindNearest(zero1, new1);
+            m_ReferenceIntersector.FindNearest(new XYZ(0, 0, 0), new XYZ(1, 1, 1));
             stopWatch.Stop();
-            var result = (int)stopWatch.ElapsedMilliseconds;
-            GC.KeepAlive(this);
-            return result;
+            return (int)stopWatch.ElapsedMilliseconds;
         }
 
         /// <summary>
@@ -945,7 +895,6 @@ namespace ZenveRix {
                 }
             }
 
-            GC.KeepAlive(this);
             return (m_Rays.Count * GetOneRayLaunchTime() + rayBundleSize * 400) / 1000;
         }
 
@@ -982,7 +931,6 @@ namespace ZenveRix {
         {
             if (!m_ExcludedCategories.Contains(categoryToExclude))
                 m_ExcludedCategories.Add(categoryToExclude);
-            GC.KeepAlive(this);
         }
 
         public Dictionary<ElementId, HashSet<Reference>> GetExternalShell()
