@@ -50,15 +50,9 @@ namespace Alviria.Revit.Analysis
         /// Установить параметры
         /// </summary>
         public void SetParameters( ) {
-            string parameterName;
             // The object type is written as text, so the parameter holds the string form of
             // m_AnalyticalType rather than its numeric value.
-            string targetValue = AnalyticalObjectTypeString.GetString( m_AnalyticalType );
-            parameterName = StringConstants.SolarisObjectTypeParameterName;
-            SetParameter( parameterName, targetValue );
-            // GC.KeepAlive keeps this object reachable until SetParameter has returned, so it
-            // cannot be collected while the parameter is being written.
-            GC.KeepAlive( this );
+            SetParameter( StringConstants.SolarisObjectTypeParameterName, AnalyticalObjectTypeString.GetString( m_AnalyticalType ) );
         }
     }
 

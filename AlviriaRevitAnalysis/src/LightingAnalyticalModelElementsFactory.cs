@@ -41,11 +41,11 @@ namespace Alviria.Revit.Analysis
     #region Lifecycle
 
     /// <summary>
-    /// A_0 is true when called from Dispose().
+    /// disposing is true when called from Dispose().
     /// </summary>
-    protected virtual void Dispose(Boolean A_0)
+    protected virtual void Dispose(Boolean disposing)
     {
-      if (A_0)
+      if (disposing)
       {
       }
     }
@@ -55,8 +55,6 @@ namespace Alviria.Revit.Analysis
       Dispose(true);
 
       GC.SuppressFinalize(this);
-      // Keeps this instance reachable until the finalizer suppression above has run.
-      GC.KeepAlive(this);
     }
 
     #endregion
