@@ -223,15 +223,15 @@ namespace ObvaTix.Revit.Masses.Dialogs
 			this.ResumeLayout(false);
 		}
 
-		public MassesModelCreationDialog(Autodesk.Revit.DB.Document doc)
+		public MassesModelCreationDialog(Document doc)
 		{
 			InitializeComponent();
 			Localize();
 
-			Autodesk.Revit.DB.FormatOptions fo = ((doc.GetUnits()).GetFormatOptions(SpecTypeId.Length));
+			FormatOptions fo = doc.GetUnits().GetFormatOptions(SpecTypeId.Length);
 			// This must run after Localize(), which replaces the label text; otherwise the unit
 			// suffix would be overwritten.
-			lblShellStep.Text += String.Format(" ({0})", Autodesk.Revit.DB.LabelUtils.GetLabelForUnit(fo.GetUnitTypeId()));
+			lblShellStep.Text += String.Format(" ({0})", LabelUtils.GetLabelForUnit(fo.GetUnitTypeId()));
 			// Maps the stored precision onto the three list entries: 1 or less picks index 0, 2 to
 			// 5 picks index 1, and anything above 5 picks index 2.
 			if (ModelCreationSettings.Instance.Precision <= 1)
@@ -295,7 +295,6 @@ namespace ObvaTix.Revit.Masses.Dialogs
 
 			SetDropDownWidth(this.cbxCreationPhase);
 			SetDropDownWidth(this.cbxDemolitionPhase);
-			GC.KeepAlive(this);
 		}
 
 		protected void Localize()
@@ -309,7 +308,6 @@ namespace ObvaTix.Revit.Masses.Dialogs
 			btnCancel.Text = StringConstants.MODEL_CREATION_DIALOG_BTN_CANCEL_TEXT;
 			lblCreationPhase.Text = StringConstants.MODEL_CREATION_DIALOG_LBL_CREATION_PHASE_TEXT;
 			lblDemolitionPhase.Text = StringConstants.MODEL_CREATION_DIALOG_LBL_DEMOLITION_PHASE_TEXT;
-			GC.KeepAlive(this);
 		}
 
 		protected void SaveSettings()
@@ -320,10 +318,8 @@ namespace ObvaTix.Revit.Masses.Dialogs
 			if (double.TryParse(tbxShellStep.Text, NumberStyles.Float, CultureInfo.CreateSpecificCulture("en-US"), out result))
 				ModelCreationSettings.Instance.Step = result;
 
-			int precision = 5;
 			// The three list entries stand for precision 1, 5 and 9, as the constructor maps them.
-			precision = new[] { 1, 5, 9 }[cbxShellPrecision.SelectedIndex];
-			ModelCreationSettings.Instance.Precision = precision;
+			ModelCreationSettings.Instance.Precision = new[] { 1, 5, 9 }[cbxShellPrecision.SelectedIndex];
 
 			// "None" matches no phase, so both start cleared.
 			ModelCreationSettings.Instance.CreationPhaseId = ElementId.InvalidElementId.IntegerValue;
@@ -411,17 +407,16 @@ namespace ObvaTix.Revit.Masses.Dialogs
         public CreationProgressDialog()
         {
             InitializeComponent();
-            Localization();
-            base.StartPosition = FormStartPosition.CenterScreen;
-            base.TopLevel = true;
-            base.TopMost = true;
+            Localize();
+            StartPosition = FormStartPosition.CenterScreen;
+            TopLevel = true;
+            TopMost = true;
         }
 
-        protected void Localization()
+        protected void Localize()
         {
-            base.Text = String.Format("{0} - {1}", StringConstants.APPLICATION_NAME, StringConstants.CREATION_PROGRESS_DIALOG_TITLE);
+            Text = String.Format("{0} - {1}", StringConstants.APPLICATION_NAME, StringConstants.CREATION_PROGRESS_DIALOG_TITLE);
             this.buttonCancel.Text = StringConstants.CREATION_PROGRESS_DIALOG_BTN_CANCEL_TEXT;
-            GC.KeepAlive(this);
         }
 
         private void InitializeComponent()
@@ -491,7 +486,6 @@ namespace ObvaTix.Revit.Masses.Dialogs
                 TimeSpan span = TimeSpan.FromMilliseconds(value);
                 labelTimeLeft.Text = String.Format("{0}: {1}", StringConstants.CREATION_PROGRESS_DIALOG_LBL_TIME_LEFT_TEXT, span.ToString("hh\\:mm\\:ss"));
             }
-            GC.KeepAlive(this);
         }
 
         /// <summary>
@@ -503,7 +497,7 @@ namespace ObvaTix.Revit.Masses.Dialogs
         {
             try
             {
-                base.Invoke(new SetTimeLeftDelegate(SetTimeLeft), value);
+                Invoke(new SetTimeLeftDelegate(SetTimeLeft), value);
             }
             catch (Exception) { }
         }
@@ -515,14 +509,13 @@ namespace ObvaTix.Revit.Masses.Dialogs
             if (value > 100)
                 value = 100;
             this.progressBarRayTrace.Value = value;
-            GC.KeepAlive(this);
         }
 
         public void SetProgressValueAsync(int value)
         {
             try
             {
-                base.Invoke(new SetProgressValueDelegate(SetProgressValue), value);
+                Invoke(new SetProgressValueDelegate(SetProgressValue), value);
             }
             catch (Exception) { }
 
@@ -536,19 +529,9 @@ namespace ObvaTix.Revit.Masses.Dialogs
         public void CloseAsync()
         {
             try {
-                base.Invoke(new CloseDelegate(Close2));
+                Invoke(new CloseDelegate(Close));
             }
             catch (Exception) { }
-        }
-
-        public void Close2()
-        {
-            Close();
-        }
-
-        public void ShowDialog2()
-        {
-            ShowDialog();
         }
 
         /// <summary>
@@ -558,16 +541,15 @@ namespace ObvaTix.Revit.Masses.Dialogs
         /// </summary>
         public Task ShowDialogAsync()
         {
-            Task result = Task.Factory.StartNew(new Action(ShowDialog2));
+            Task result = Task.Factory.StartNew(() => ShowDialog());
             while (!IsHandleCreated && !result.IsCompleted)
                 Thread.Sleep(10);
-            GC.KeepAlive(this);
             return result;
         }
 
         private void ButtonCancel_Click(object sender, EventArgs e)
         {
-            base.DialogResult = DialogResult.Cancel;
+            DialogResult = DialogResult.Cancel;
             Close();
         }
 
