@@ -52,11 +52,9 @@ namespace BIM.Revit.Masses {
 			Configuration.Init(Path.Combine(_assemblyDirectory, "cfg.json"));
 			// The tab may already exist; the panel call below returns null on failure, and that
 			// fails startup.
-			string v = " 1.00.40902";
-			RibbonPanel panel = RibbonUtils.BuildRibbonPanel(application, StringConstants.RIBBON_TAB_TITLE, StringConstants.RIBBON_GROUP_TITLE + v);
-
-			ribbonPanel_ = panel;
-			if (panel == null) {
+			string version = " 1.00.40902";
+			ribbonPanel_ = RibbonUtils.BuildRibbonPanel(application, StringConstants.RIBBON_TAB_TITLE, StringConstants.RIBBON_GROUP_TITLE + version);
+			if (ribbonPanel_ == null) {
 				return Result.Failed;
 			}
 
@@ -72,34 +70,13 @@ namespace BIM.Revit.Masses {
 		public virtual void OnDocumentOpened(object sender, Autodesk.Revit.DB.Events.DocumentOpenedEventArgs e) { }
 
 		private void SetupButtons() {
-			string btCreateImgPathLarge = Path.Combine("Ico", "create-L.png");
-			string btCreateImgPathSmall = Path.Combine("Ico", "create-S.png");
-			string btCreateTooltip = StringConstants.RIBBON_BUTTON_CREATE_TOOLTIP;
-			string btCreateTitle = StringConstants.RIBBON_BUTTON_CREATE_TITLE;
-			string btCreateCode = CreateCommand.Code;
-			string btCreateAssemblyPath = _assemblyPath;
-			string btCreateClassName = _name;
 			// Each button is bound to a command class by full name and paired with an availability
 			// class.
-			RibbonUtils.AddButton(ribbonPanel_, btCreateClassName, btCreateAssemblyPath, btCreateCode, btCreateTitle, btCreateTooltip, btCreateImgPathSmall, btCreateImgPathLarge, CreateCommand.FullClassName, CreateCommandAvail.FullClassName);
+			RibbonUtils.AddButton(ribbonPanel_, _name, _assemblyPath, CreateCommand.Code, CreateCommand.Title, CreateCommand.Tooltip, CreateCommand.SmallIconRelativePath, CreateCommand.LargeIconRelativePath, CreateCommand.FullClassName, CreateCommandAvail.FullClassName);
 
-			string btUpdateImgPathLarge = Path.Combine("Ico", "update-L.png");
-			string btUpdateImgPathSmall = Path.Combine("Ico", "update-S.png");
-			string btUpdateTooltip = StringConstants.RIBBON_BUTTON_UPDATE_TOOLTIP;
-			string btUpdateTitle = StringConstants.RIBBON_BUTTON_UPDATE_TITLE;
-			string btUpdateCode = UpdateCommand.Code;
-			string btUpdateAssemblyPath = _assemblyPath;
-			string btUpdateClassName = _name;
-			RibbonUtils.AddButton(ribbonPanel_, btUpdateClassName, btUpdateAssemblyPath, btUpdateCode, btUpdateTitle, btUpdateTooltip, btUpdateImgPathSmall, btUpdateImgPathLarge, UpdateCommand.FullClassName, UpdateCommandAvail.FullClassName);
+			RibbonUtils.AddButton(ribbonPanel_, _name, _assemblyPath, UpdateCommand.Code, StringConstants.RIBBON_BUTTON_UPDATE_TITLE, StringConstants.RIBBON_BUTTON_UPDATE_TOOLTIP, Path.Combine("Ico", "update-S.png"), Path.Combine("Ico", "update-L.png"), UpdateCommand.FullClassName, UpdateCommandAvail.FullClassName);
 
-			string btClearImgPathLarge = Path.Combine("Ico", "clear-L.png");
-			string btClearImgPathSmall = Path.Combine("Ico", "clear-S.png");
-			string btClearTooltip = StringConstants.RIBBON_BUTTON_CLEAR_TOOLTIP;
-			string btClearTitle = StringConstants.RIBBON_BUTTON_CLEAR_TITLE;
-			string btClearCode = ClearCommand.Code;
-			string btClearAssemblyPath = _assemblyPath;
-			string btClearClassName = _name;
-			RibbonUtils.AddButton(ribbonPanel_, btClearClassName, btClearAssemblyPath, btClearCode, btClearTitle, btClearTooltip, btClearImgPathSmall, btClearImgPathLarge, ClearCommand.FullClassName, ClearCommandAvail.FullClassName);
+			RibbonUtils.AddButton(ribbonPanel_, _name, _assemblyPath, ClearCommand.Code, StringConstants.RIBBON_BUTTON_CLEAR_TITLE, StringConstants.RIBBON_BUTTON_CLEAR_TOOLTIP, Path.Combine("Ico", "clear-S.png"), Path.Combine("Ico", "clear-L.png"), ClearCommand.FullClassName, ClearCommandAvail.FullClassName);
 		}
 
 		/// <summary>
