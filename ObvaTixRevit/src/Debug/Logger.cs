@@ -13,10 +13,6 @@ namespace ObvaTix.Revit.Debug {
 
 		private string outputPath_ = string.Empty;
 
-		private Logger(Logger other) {
-			throw new InvalidOperationException("singleton cannot be copy-constructed");
-		}
-
 		private Logger() {
 			string logDirectory = Path.Combine (
 				Path.GetDirectoryName(typeof(Logger).Assembly.Location),
@@ -30,10 +26,9 @@ namespace ObvaTix.Revit.Debug {
 			// past midnight keeps writing to the previous day's file.
 			string fileName = string.Format("{0}-log.txt", now.ToString("dd_MM_yy"));
 
-			string outputPath = Path.Combine(logDirectory, fileName);
-			outputPath_ = outputPath;
+			outputPath_ = Path.Combine(logDirectory, fileName);
 
-			if (!File.Exists(outputPath)) {
+			if (!File.Exists(outputPath_)) {
 				File.WriteAllText(outputPath_, string.Empty);
 			}
 		}

@@ -10,8 +10,7 @@ namespace ObvaTix.Revit.Masses {
 
 		public ExternalRequestId Take() {
 			// Reads and clears in one atomic step, so each posted request is taken at most once.
-			int request = Interlocked.Exchange(ref m_Request, 0);
-			return (ExternalRequestId)request;
+			return (ExternalRequestId)Interlocked.Exchange(ref m_Request, 0);
 		}
 
 		public void Make(ExternalRequestId request) {

@@ -43,10 +43,10 @@ namespace ObvaTix.Revit.Masses {
 
 			// These are static settings on the calculator and must be set before it is constructed
 			// so it picks up the current units, step and ray count.
-			ZenveRix.ExternalShellCalculator.Units = doc_.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
-			ZenveRix.ExternalShellCalculator.Step = ModelCreationSettings.Instance.Step;
-			ZenveRix.ExternalShellCalculator.RaysCount = ModelCreationSettings.Instance.Precision;
-			ZenveRix.ExternalShellCalculator.DrawRays = false;
+			ExternalShellCalculator.Units = doc_.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
+			ExternalShellCalculator.Step = ModelCreationSettings.Instance.Step;
+			ExternalShellCalculator.RaysCount = ModelCreationSettings.Instance.Precision;
+			ExternalShellCalculator.DrawRays = false;
 
 			externalShellAnalyzer_ = new ExternalShellCalculator(doc_);
 		}
@@ -78,7 +78,6 @@ namespace ObvaTix.Revit.Masses {
 			// Only an exact View3D runs; any other active view makes Build do nothing.
 			if (view_.GetType() == typeof(View3D)) {
 				PrintModelInfo();
-				model = null;
 				// ViewToUpdateId of -1 means no view was chosen for update, so a new view is
 				// created.
 				if (ModelCreationSettings.Instance.ViewToUpdateId != ElementId.InvalidElementId.IntegerValue) {
@@ -199,12 +198,10 @@ namespace ObvaTix.Revit.Masses {
 			if (elem != null) {
 				// The cast assumes the stored id names a 3D view; another element type throws
 				// here.
-				MassesAnalyticalModel authModel = new MassesAnalyticalModel((View3D)elem);
-				model = authModel;
-				if (authModel.IsValid()) {
-					var externalCalculator = externalShellAnalyzer_;
-					if (externalCalculator != null) {
-						model.GetParameters().ExternalShellObjectsMap = externalCalculator.GetExternalShell();
+				model = new MassesAnalyticalModel((View3D)elem);
+				if (model.IsValid()) {
+					if (externalShellAnalyzer_ != null) {
+						model.GetParameters().ExternalShellObjectsMap = externalShellAnalyzer_.GetExternalShell();
 					}
 
 					model.HideObjectsFromAnotherViews();

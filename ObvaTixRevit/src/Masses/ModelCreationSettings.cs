@@ -1,5 +1,3 @@
-using System;
-
 namespace ObvaTix.Revit.Masses {
     /// <summary>
     /// Singleton holding the options shared between the dialog, the builder and the ray tracer;
@@ -12,11 +10,7 @@ namespace ObvaTix.Revit.Masses {
 		private int rayTracePrecision_ = 0;
 		private int creationPhaseId_ = 0;
 		private int demolitionPhaseId_ = 0;
-		private int viewId_ = 0;
-
-		private ModelCreationSettings(ModelCreationSettings other) {
-			throw new InvalidOperationException("singleton cannot be copy-constructed");
-		}
+		private int viewToUpdateId_ = 0;
 
 		private ModelCreationSettings() {
             step_ = 1000;
@@ -27,7 +21,7 @@ namespace ObvaTix.Revit.Masses {
             demolitionPhaseId_ = -1;
             // Any value other than -1 makes the next Build update that view instead of creating a
             // new one; Update resets it to -1 afterwards.
-            viewId_ = -1;
+            viewToUpdateId_ = -1;
         }
 
 		public static ModelCreationSettings Instance {
@@ -55,8 +49,8 @@ namespace ObvaTix.Revit.Masses {
         }
 
         public int ViewToUpdateId {
-            get { return viewId_; }
-            set { viewId_ = value; }
+            get { return viewToUpdateId_; }
+            set { viewToUpdateId_ = value; }
         }
 	}
 }

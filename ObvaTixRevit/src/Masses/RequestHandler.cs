@@ -56,12 +56,8 @@ namespace ObvaTix.Revit.Masses {
 		}
 
 		private void Calculation(UIApplication uiApplication) {
-            Thread analyzerThread = null;
-			Exception ex = null;
-
 			try {
-				MassesModelBuilder modelCreator = massesModelBuilder_;
-				if (modelCreator != null && modelCreator.IsValid()) {
+				if (massesModelBuilder_ != null && massesModelBuilder_.IsValid()) {
 					massesModelBuilder_.Dispose();
 				}
 
@@ -76,14 +72,12 @@ namespace ObvaTix.Revit.Masses {
 				// the current settings.
 				massesModelBuilder_ = new MassesModelBuilder(uiApplication);
 				if (massesModelBuilder_.PrepareExternalShellAnalyzer()) {
-					analyzerThread = new Thread(RayTrace);
-					analyzerThread.Start();
+					new Thread(RayTrace).Start();
 				} else {
 					// When there is nothing to ray trace, the run goes straight to building.
 					MassesApp.MakeRequest(ExternalRequestId.BUILD);
 				}
-			} catch (Exception ex2) {
-				ex = ex2;
+			} catch (Exception ex) {
 				Logger.Instance.Print(ex.Message);
 			}
 		}
@@ -93,8 +87,7 @@ namespace ObvaTix.Revit.Masses {
 		/// thread.
 		/// </summary>
 		private void ProceedShellCalculation(UIApplication uiApplication) {
-			MassesModelBuilder builder = massesModelBuilder_; 
-			if (builder != null && builder.GetExternalShellAnalyzer() != null) {
+			if (massesModelBuilder_ != null && massesModelBuilder_.GetExternalShellAnalyzer() != null) {
 				rayTraceIsDone_ = massesModelBuilder_.GetExternalShellAnalyzer().Calculate();
 			} else {
 				// With no builder or analyzer the trace counts as finished, so the polling loop
@@ -104,8 +97,7 @@ namespace ObvaTix.Revit.Masses {
 		}
 
 		private void Build(UIApplication uiApplication) {
-			MassesModelBuilder modelCreator = massesModelBuilder_;
-			if (modelCreator == null || !modelCreator.IsValid()) {
+			if (massesModelBuilder_ == null || !massesModelBuilder_.IsValid()) {
 				massesModelBuilder_ = new MassesModelBuilder(uiApplication);
 			}
 
