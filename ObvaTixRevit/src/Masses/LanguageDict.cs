@@ -32,11 +32,11 @@ namespace ObvaTix.Revit.Masses
 				{
 					// An empty separator array splits on whitespace, so the header reads the first
 					// two words as code and name.
-					var tmp = line.Split(new char[] { });
-					if (tmp.Length >= 2)
+					var words = line.Split(new char[] { });
+					if (words.Length >= 2)
 					{
-						Code = tmp[0];
-						Name = tmp[1];
+						Code = words[0];
+						Name = words[1];
 					}
 				}
 				else
@@ -50,12 +50,12 @@ namespace ObvaTix.Revit.Masses
 					int indx = line.IndexOfAny(new char[] { ' ', '\t' });
 					if (indx < 0)
 						continue;
-					string LOC_CODE = line.Substring(0, indx).Trim();
-					string LOC_STR = line.Substring(indx).Trim();
+					string key = line.Substring(0, indx).Trim();
+					string text = line.Substring(indx).Trim();
 
 					// For a duplicate key the first occurrence wins.
-					if (!Dict.ContainsKey(LOC_CODE))
-						Dict.Add(LOC_CODE, LOC_STR);
+					if (!Dict.ContainsKey(key))
+						Dict.Add(key, text);
 				}
 			}
 

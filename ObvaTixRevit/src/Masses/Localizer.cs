@@ -21,11 +21,11 @@ namespace ObvaTix.Revit.Masses
             IEnumerable<string> files;
             string pathLangContent = Path.Combine(assemblyDir, "lang");
 
-            var LangPath = Path.Combine(assemblyDir, @"lang.text");
-            if (File.Exists(LangPath))
+            var langPath = Path.Combine(assemblyDir, @"lang.text");
+            if (File.Exists(langPath))
             {
 				var ld = new LanguageDict();
-				if (ld.Read(LangPath))
+				if (ld.Read(langPath))
 				{
 					s_ActiveLanguageDict = ld;
 					// Dictionaries are keyed by their header code; a later file with the same code
@@ -37,11 +37,11 @@ namespace ObvaTix.Revit.Masses
 
             if (s_ActiveLanguageDict == null)
             {
-                LangPath = Path.Combine(pathLangContent, @"lang.text");
-                if (File.Exists(LangPath))
+                langPath = Path.Combine(pathLangContent, @"lang.text");
+                if (File.Exists(langPath))
                 {
                     var ld = new LanguageDict();
-                    if (ld.Read(LangPath))
+                    if (ld.Read(langPath))
                     {
                         s_ActiveLanguageDict = ld;
                         if (!s_Dictionaries.ContainsKey(ld.Code))
